@@ -11,6 +11,8 @@ using DorreRel.Views;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System.Linq;
 
+[assembly: BootstrapperApplication(typeof(DorreRel.Application))]
+
 namespace DorreRel
 {
     /// <summary>
