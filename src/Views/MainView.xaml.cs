@@ -12,6 +12,13 @@ namespace DorreRel.Views
         {
             InitializeComponent();
             DataContext = viewModel;
+            // The close box cancels as the Cancel button does, and the window stays open: the view
+            // model asks, cancels a running apply, or shuts the Dispatcher down.
+            Closing += (sender, args) =>
+            {
+                args.Cancel = true;
+                viewModel.CancelCommand.Execute(null);
+            };
         }
     }
 }
