@@ -1,13 +1,15 @@
 // Stand-in for the WiX v3 Burn engine, a Windows program that does not run here. It implements
 // BootstrapperCore's IBootstrapperEngine so that the BA can be created and driven as Burn's
 // managed host would: it holds the bundle's variables, resolves [Name] references in
-// FormatString, writes Log lines to the console and records Quit's exit code.
+// FormatString, writes Log lines to the console, runs Detect, Plan and Apply as a sequence of
+// the BA's callbacks on a thread of its own, and records Quit's exit code for the host.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 namespace Stubs
@@ -17,20 +19,91 @@ namespace Stubs
         private const int E_NOTFOUND = unchecked((int)0x80070490);
         private const int E_MOREDATA = unchecked((int)0x800700EA);
         private const int E_INVALIDARG = unchecked((int)0x80070057);
+        // HRESULT of ERROR_INSTALL_USEREXIT (1602), the status of an apply the BA cancelled.
+        private const int E_USEREXIT = unchecked((int)0x80070642);
 
         // A variable holds a string, a long or a Version, and reads convert between them as Burn's
         // do. The dictionary is the caller's own, so it sees what the BA writes.
         private readonly IDictionary<string, object> variables;
+        private readonly string[] packages;
+        private readonly ManualResetEvent quit = new ManualResetEvent(false);
+        private int exitCode;
 
-        public BurnEngine(IDictionary<string, object> variables)
+        public BurnEngine(IDictionary<string, object> variables, params string[] packages)
         {
             this.variables = variables;
+            this.packages = packages;
         }
 
         /// <summary>
-        /// The code the BA last passed to Quit, or null while it has not quit.
+        /// The BA whose callbacks Detect, Plan and Apply call, set by the host once it is created.
         /// </summary>
-        public int? ExitCode { get; private set; }
+        public IBootstrapperApplication Application { get; set; }
+
+        /// <summary>
+        /// Blocks until the BA calls Quit and returns its exit code.
+        /// </summary>
+        public int WaitForQuit()
+        {
+            quit.WaitOne();
+            return exitCode;
+        }
+
+        /// <summary>
+        /// Like Burn, an operation returns at once and its callbacks follow on the engine's thread.
+        /// </summary>
+        private void OnEngineThread(ThreadStart callbacks)
+        {
+            new Thread(callbacks).Start();
+        }
+
+        public void Detect(IntPtr hwndParent)
+        {
+            OnEngineThread(() =>
+            {
+                long installed;
+                Application.OnDetectBegin(GetVariableNumeric("WixBundleInstalled", out installed) == 0
+                    && installed == 1, packages.Length);
+                Application.OnDetectComplete(0);
+            });
+        }
+
+        public void Plan(LaunchAction action)
+        {
+            OnEngineThread(() =>
+            {
+                Application.OnPlanBegin(packages.Length);
+                Application.OnPlanComplete(0);
+            });
+        }
+
+        /// <summary>
+        /// Caches, then executes each package. A callback that answers Cancel stops the execution,
+        /// and the apply completes with the user-exit status.
+        /// </summary>
+        public void Apply(IntPtr hwndParent)
+        {
+            OnEngineThread(() =>
+            {
+                Application.OnApplyBegin();
+                Application.OnApplyPhaseCount(2);
+                for (int percent = 0; percent <= 100; percent += 25)
+                {
+                    Application.OnCacheAcquireProgress("", "", percent, 100, percent);
+                }
+                int status = 0;
+                for (int i = 0; i < packages.Length && status == 0; i++)
+                {
+                    if (Application.OnExecutePackageBegin(packages[i], true) == Result.Cancel
+                        || Application.OnExecuteProgress(packages[i], 100, (i + 1) * 100 / packages.Length) == Result.Cancel
+                        || Application.OnExecutePackageComplete(packages[i], 0, ApplyRestart.None, 0) == Result.Cancel)
+                    {
+                        status = E_USEREXIT;
+                    }
+                }
+                Application.OnApplyComplete(status, ApplyRestart.None);
+            });
+        }
 
         private string Text(object value)
         {
@@ -125,13 +198,11 @@ namespace Stubs
 
         public void Quit(int dwExitCode)
         {
-            ExitCode = dwExitCode;
+            exitCode = dwExitCode;
+            quit.Set();
         }
 
         public void GetPackageCount(out int pcPackages) { throw new NotSupportedException(); }
-        public void Detect(IntPtr hwndParent) { throw new NotSupportedException(); }
-        public void Plan(LaunchAction action) { throw new NotSupportedException(); }
-        public void Apply(IntPtr hwndParent) { throw new NotSupportedException(); }
         public int EscapeString(string wzIn, StringBuilder wzOut, ref int pcchOut) { throw new NotSupportedException(); }
         public void EvaluateCondition(string wzCondition, out bool pf) { throw new NotSupportedException(); }
         public void SendEmbeddedError(int dwErrorCode, string wzMessage, int dwUIHint, out int pnResult) { throw new NotSupportedException(); }
