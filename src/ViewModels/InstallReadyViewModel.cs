@@ -155,7 +155,10 @@ namespace DorreRel.ViewModels
 
         protected override ViewModelBase GetBackViewModel(MainViewModel model)
         {
-            return InstallFolderViewModel.GetInstance(model);
+            // A patch came from the license screen, as it has no folder screen.
+            return (model.CurrentPackageType == PackageType.Product)
+                ? (ViewModelBase) InstallFolderViewModel.GetInstance(model)
+                : LicenseViewModel.GetInstance(model);
         }
     }
 }
