@@ -9,13 +9,14 @@ namespace DorreRel.Tests
     public class UtilitiesTests
     {
         [Fact]
-        public void CommandRefusesExecuteWhenItCannotExecute()
+        public void CommandRunsOnlyWhenItCanExecute()
         {
-            var ran = false;
-            var command = new DelegateCommand(() => ran = true, () => false);
+            var runs = 0;
+            new DelegateCommand(() => runs++).Execute(null);
+            var refused = new DelegateCommand(() => runs++, () => false);
 
-            Assert.Throws<InvalidOperationException>(() => command.Execute(null));
-            Assert.False(ran);
+            Assert.Throws<InvalidOperationException>(() => refused.Execute(null));
+            Assert.Equal(1, runs);
         }
 
         private class Counter : PropertyHandler
