@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using DorreRel.Models;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
@@ -28,11 +27,7 @@ namespace DorreRel.Tests
         [Fact]
         public void FactoryCreatesTheApplicationNamedByConfigAndAttribute()
         {
-            var command = new Command();
-            var engine = new BurnEngine(variables);
-            IBootstrapperApplication ba = new BootstrapperApplicationFactory().Create(engine, ref command);
-
-            var application = Assert.IsType<Application>(ba);
+            var application = Assert.IsType<Application>(CreateApplication());
             Assert.Equal("Product", application.GetStringVariable("WixBundleName"));
         }
 
