@@ -171,10 +171,20 @@ namespace DorreRel.ViewModels
                     uninstProc.StartInfo.FileName = UninstallingProduct.UninstallString;
                     uninstProc.StartInfo.Arguments = UninstallingProduct.UninstallArgs;
                     uninstProc.StartInfo.Verb = "runas";
-                    uninstProc.Start();
+                    try
+                    {
+                        uninstProc.Start();
 
-                    // Wait for the uninstall of the previous version to finish
-                    uninstProc.WaitForExit();
+                        // Wait for the uninstall of the previous version to finish
+                        uninstProc.WaitForExit();
+                    }
+                    catch (Exception ouch)
+                    {
+                        // A declined elevation prompt, or an uninstaller that cannot start,
+                        // cancels the install at PlanComplete.
+                        AddErrorMsg("cannot uninstall " + UninstallingProduct.Name + ": " + ouch.Message);
+                        cancelled = true;
+                    }
 
                     // Install the most recent version
                     model.InvokeAction((Action)(() => { model.PlanAction(LaunchAction.Install); }));
