@@ -290,6 +290,12 @@ namespace DorreRel.ViewModels
                                 "DisplayName");
                             string productVersion = (string)subKey.GetValue(
                                 "DisplayVersion");
+                            // An entry whose DisplayVersion is missing or not a
+                            // Version, such as "2", is skipped.
+                            if (!Version.TryParse(productVersion, out Version version))
+                            {
+                                continue;
+                            }
                             // Parse command string
                             string temp = (string)subKey.GetValue(
                                 "UninstallString");
@@ -303,10 +309,9 @@ namespace DorreRel.ViewModels
                                 GetValue( "BundleProviderKey") : null;
                             string installLocation = (string)subKey.GetValue(
                                 "InstallLocation");
-                            // DisplayVersion must be in a form that Version can parse.
                             Products.Add(new Product
                             {
-                                Version = new Version(productVersion),
+                                Version = version,
                                 Name = productName,
                                 UninstallString = uninstallString,
                                 UninstallArgs = uninstallArgs,
