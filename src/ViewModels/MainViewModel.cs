@@ -381,19 +381,21 @@ namespace DorreRel.ViewModels
             try
             {
                 string netsh = @"C:\Windows\System32\netsh.exe";
-                Process firewallProc = new Process();
-                firewallProc.StartInfo.FileName = netsh;
-                firewallProc.StartInfo.Arguments = "advfirewall firewall " + string.Format(format, args);
-                firewallProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                firewallProc.Start();
-                firewallProc.WaitForExit();
-                int statusCode = firewallProc.ExitCode;
-                if (statusCode == 0) {
-                    return true;
-                }
-                else if (showingMsg) {
-                    Forms.MessageBox.Show(GetWindow(), "Firewall configuration finished with message: " +
-                        new Win32Exception(statusCode).Message + "(0x" + statusCode.ToString("x") + ")");
+                using (Process firewallProc = new Process())
+                {
+                    firewallProc.StartInfo.FileName = netsh;
+                    firewallProc.StartInfo.Arguments = "advfirewall firewall " + string.Format(format, args);
+                    firewallProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    firewallProc.Start();
+                    firewallProc.WaitForExit();
+                    int statusCode = firewallProc.ExitCode;
+                    if (statusCode == 0) {
+                        return true;
+                    }
+                    else if (showingMsg) {
+                        Forms.MessageBox.Show(GetWindow(), "Firewall configuration finished with message: " +
+                            new Win32Exception(statusCode).Message + "(0x" + statusCode.ToString("x") + ")");
+                    }
                 }
             }
             catch (Exception ouch)
