@@ -95,12 +95,10 @@ namespace DorreRel
                             Logging = true;
                             lchk = Path.Combine(Path.GetDirectoryName(arg), Path.GetFileNameWithoutExtension(arg) + "_2" + Path.GetExtension(arg));
                         }
-                        // Substring(1) throws on an empty argument, which lands in the catch below
-                        // with exit code -1.
-                        head = arg.Substring(1);
-                        // Arguments containing a space are wrapped in quotes so the child sees
-                        // them as one argument.
-                        var quoted = lchk.Contains(" ") ? "\"" + lchk + "\"" : lchk;
+                        head = arg.Length > 0 ? arg.Substring(1) : "";
+                        // Arguments containing a space, and empty ones, are wrapped in quotes so
+                        // the child sees them as one argument.
+                        var quoted = lchk.Contains(" ") || lchk.Length == 0 ? "\"" + lchk + "\"" : lchk;
                         // Arguments whose text after the switch character starts with "burn." are
                         // dropped. Everything else is joined with single spaces.
                         arguments += head.StartsWith("burn.") ? "" : ((arguments.Length > 0) ? " " : "") + quoted;
@@ -172,7 +170,7 @@ namespace DorreRel
                     else {
                         // Unknown switches are ignored, and so is the first character of every
                         // argument.
-                        var head = arg.Substring(1);
+                        var head = arg.Length > 0 ? arg.Substring(1) : "";
 
                         if (head.Equals("uninstall"))
                         {
