@@ -83,7 +83,7 @@ namespace DorreRel.ViewModels
 
                 // if actions become in valid during install
                 model.InvokeAction(
-                (Action)(() =>
+                () =>
                 {
                     if (CurrentViewModel != null)
                     {
@@ -96,7 +96,7 @@ namespace DorreRel.ViewModels
                             }
                         }
                     }
-                }));
+                });
             }
         }
 
@@ -187,7 +187,7 @@ namespace DorreRel.ViewModels
                     }
 
                     // Install the most recent version
-                    model.InvokeAction((Action)(() => { model.PlanAction(LaunchAction.Install); }));
+                    model.InvokeAction(() => { model.PlanAction(LaunchAction.Install); });
                 });
                 t.Start();
             }
