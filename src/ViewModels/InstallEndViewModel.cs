@@ -59,7 +59,7 @@ namespace DorreRel.ViewModels
                     // this app
                     model.InstallUsbDriver();
                 }
-                model.Close(0);
+                model.Close((int)MainViewModel.ExitType.Success);
             }, null);
 
             ProductName = model.GetProductName();
