@@ -85,7 +85,7 @@ namespace DorreRel
                     Logging = GetStringVariable("WixBundleLog").Length > 0;
                     foreach (var arg in Environment.GetCommandLineArgs())
                     {
-                        var lchk = arg;
+                        var childArg = arg;
                         // head holds the previous argument minus its switch character. After "-l"
                         // or "/log", this argument is the log path, and the child gets a "_2" name
                         // so both processes don't write one file. For example, "C:\t\setup.log"
@@ -93,12 +93,12 @@ namespace DorreRel
                         if (head.Equals("l") || head.Equals("log"))
                         {
                             Logging = true;
-                            lchk = Path.Combine(Path.GetDirectoryName(arg), Path.GetFileNameWithoutExtension(arg) + "_2" + Path.GetExtension(arg));
+                            childArg = Path.Combine(Path.GetDirectoryName(arg), Path.GetFileNameWithoutExtension(arg) + "_2" + Path.GetExtension(arg));
                         }
                         head = arg.Length > 0 ? arg.Substring(1) : "";
                         // Arguments containing a space, and empty ones, are wrapped in quotes so
                         // the child sees them as one argument.
-                        var quoted = lchk.Contains(" ") || lchk.Length == 0 ? "\"" + lchk + "\"" : lchk;
+                        var quoted = childArg.Contains(" ") || childArg.Length == 0 ? "\"" + childArg + "\"" : childArg;
                         // Arguments whose text after the switch character starts with "burn." are
                         // dropped. Everything else is joined with single spaces.
                         arguments += head.StartsWith("burn.") ? "" : ((arguments.Length > 0) ? " " : "") + quoted;
