@@ -113,7 +113,7 @@ namespace DorreRel.ViewModels
                 {
                     MessageBox.Show(model.GetWindow(), "The folder already" +
                     " exists and is not empty." +
-                    $" Please choose a new or an empty folder.", "Invalid Folder");
+                    " Please choose a new or an empty folder.", "Invalid Folder");
                     return false;
                 }
                 model.InstallFolder = installFolder;
